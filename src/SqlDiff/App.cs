@@ -179,7 +179,7 @@ namespace SqlDiff
 						if (dif.ResultType > 0)
 							ResultOutput(dif.GetResult());
 						else
-							Process.Start(dif.m_ScriptObject+".html");
+							Process.Start(new ProcessStartInfo(dif.m_ScriptObject+".html") { UseShellExecute = true });
 					}
 					catch (Exception ex)
 					{
@@ -217,7 +217,7 @@ namespace SqlDiff
 						if (dif.ResultType > 0)
 							ResultOutput(dif.GetResult());
 						else
-							Process.Start(@"objectList_difference.html");
+							Process.Start(new ProcessStartInfo(@"objectList_difference.html") { UseShellExecute = true });
 				}
 						catch (Exception ex)
 						{

@@ -46,7 +46,7 @@ namespace SqlDiff
 			m_servername = servername;
 			m_dbname = dbname;
 			// Files go under a folder named after the server in the current directory. For
-			// example, srv1, db1 and /t give srv1\db1_tables_list.sql.
+			// example, srv1, db1 and /t give srv1/db1_tables_list.sql.
 			m_targetPath = Path.Combine(Environment.CurrentDirectory, m_servername);
 			m_type = type;
 			m_objectList = new ArrayList();

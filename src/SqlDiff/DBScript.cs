@@ -109,7 +109,7 @@ namespace SqlDiff
 
 		public string GetFilePath()
 		{
-			// The object name is lowercased. Orders in db1 on srv1 gives srv1\db1_orders.sql.
+			// The object name is lowercased. Orders in db1 on srv1 gives srv1/db1_orders.sql.
 			return Path.Combine(m_targetPath, m_dbname + "_" + ScriptObject.ToLower() + ".sql");
 		}
 		#endregion

@@ -181,8 +181,8 @@ namespace SqlDiff
 			string path = Path.GetDirectoryName(file);
 			string filename = Path.GetFileNameWithoutExtension(file);
 			// The server is the last folder of the path, since files sit in a server-named folder.
-			// For example, C:\work\srv1\db1_x.sql gives srv1.
-			string server = path.Substring(path.LastIndexOf("\\") + 1);
+			// For example, /work/srv1/db1_x.sql gives srv1.
+			string server = path.Substring(path.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 			return server;	
 		}
 	}

@@ -299,8 +299,8 @@ namespace SqlDiff
 
       string filename = Path.GetFileNameWithoutExtension(file);
 
-      // The server is the last folder in the path; for C:\out\SRV1\x.sql it is SRV1.
-      string server = dir.Substring(dir.LastIndexOf(@"\") + 1);
+      // The server is the last folder in the path; for /out/SRV1/x.sql it is SRV1.
+      string server = dir.Substring(dir.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
       return server;
     }
