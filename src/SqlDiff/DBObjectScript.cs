@@ -131,7 +131,7 @@ namespace SqlDiff
 		}
 		public string GetFilePath(string name)
 		{
-			return Path.Combine(m_targetPath, m_dbname + "_" + name + ".sql");
+			return Path.Combine(m_targetPath, m_dbname + "_" + name.ToLower() + ".sql");
 		}
 		public void WriteToFile(ArrayList al, string file)
 		{
