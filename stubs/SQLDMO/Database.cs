@@ -23,33 +23,24 @@ namespace SQLDMO
 		{
 			get
 			{
-				List<Table> list = new List<Table>();
-				foreach (string name in ReadNames(m_connection, "SELECT TABLE_NAME FROM information_schema.TABLES" +
-					" WHERE TABLE_SCHEMA = @schema AND TABLE_TYPE = 'BASE TABLE'", Name))
-					list.Add(new Table(this, name));
-				return list;
+				return ReadNames(m_connection, "SELECT TABLE_NAME FROM information_schema.TABLES" +
+					" WHERE TABLE_SCHEMA = @schema AND TABLE_TYPE = 'BASE TABLE'", Name).ConvertAll(name => new Table(this, name));
 			}
 		}
 		public List<StoredProcedure> StoredProcedures
 		{
 			get
 			{
-				List<StoredProcedure> list = new List<StoredProcedure>();
-				foreach (string name in ReadNames(m_connection, "SELECT ROUTINE_NAME FROM information_schema.ROUTINES" +
-					" WHERE ROUTINE_SCHEMA = @schema AND ROUTINE_TYPE = 'PROCEDURE'", Name))
-					list.Add(new StoredProcedure(this, name));
-				return list;
+				return ReadNames(m_connection, "SELECT ROUTINE_NAME FROM information_schema.ROUTINES" +
+					" WHERE ROUTINE_SCHEMA = @schema AND ROUTINE_TYPE = 'PROCEDURE'", Name).ConvertAll(name => new StoredProcedure(this, name));
 			}
 		}
 		public List<View> Views
 		{
 			get
 			{
-				List<View> list = new List<View>();
-				foreach (string name in ReadNames(m_connection, "SELECT TABLE_NAME FROM information_schema.VIEWS" +
-					" WHERE TABLE_SCHEMA = @schema", Name))
-					list.Add(new View(this, name));
-				return list;
+				return ReadNames(m_connection, "SELECT TABLE_NAME FROM information_schema.VIEWS" +
+					" WHERE TABLE_SCHEMA = @schema", Name).ConvertAll(name => new View(this, name));
 			}
 		}
 

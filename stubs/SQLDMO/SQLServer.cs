@@ -44,11 +44,8 @@ namespace SQLDMO
 		{
 			get
 			{
-				List<Database> list = new List<Database>();
-				foreach (string name in Database.ReadNames(m_connection,
-					"SELECT SCHEMA_NAME FROM information_schema.SCHEMATA", null))
-					list.Add(new Database(m_connection, name));
-				return list;
+				return Database.ReadNames(m_connection, "SELECT SCHEMA_NAME FROM information_schema.SCHEMATA", null)
+					.ConvertAll(name => new Database(m_connection, name));
 			}
 		}
 	}
