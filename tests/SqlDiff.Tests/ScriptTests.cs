@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -35,46 +37,27 @@ namespace SqlDiff.Tests
 			}
 		}
 
-		/// <summary>
-		/// Runs each argument list in turn on two like databases in a fresh folder, and gives each
-		/// run's output.
-		/// </summary>
-		private static string[] RunOnLikeShops(params string[][] runs)
-		{
-			using (Workspace workspace = new Workspace())
-			{
-				string a = "-localhost:" + Shop(workspace, 20), b = "-localhost:" + Shop(workspace, 20);
-				string[] outputs = new string[runs.Length];
-				for (int i = 0; i < runs.Length; i++)
-					outputs[i] = workspace.Run(new[] { a, b }.Concat(runs[i]).ToArray());
-				return outputs;
-			}
-		}
-
 		[Fact]
 		public void TypeFilterChoosesWhereTheObjectIsSought()
 		{
-			string[] outputs = RunOnLikeShops(new[] { "v_orders", "/t" }, new[] { "v_orders" }, new[] { "p_count", "/sp" });
-			Assert.Contains("Script Object is not existed.", outputs[0]);
-			Assert.Contains("Script Object is the same.", outputs[1]);
-			Assert.Contains("Script Object is the same.", outputs[2]);
-			outputs = RunOnLikeShops(new[] { "v_orders", "/v" }, new[] { "p_count" });
-			Assert.Contains("Script Object is the same.", outputs[0]);
-			Assert.Contains("Script Object is the same.", outputs[1]);
-		}
-
-		[Fact]
-		public void ProcedureAndViewAreScriptedFromTheServer()
-		{
+			const string procedure = "DROP PROCEDURE IF EXISTS `p_count`;\nCREATE DEFINER=`root`@`localhost` PROCEDURE `p_count`()\nBEGIN SELECT COUNT(*) FROM orders; END;\n";
+			const string view = "DROP VIEW IF EXISTS `v_orders`;\nCREATE ALGORITHM=UNDEFINED DEFINER=`root`@`localhost` SQL SECURITY DEFINER VIEW `v_orders` AS select `orders`.`name` AS `name` from `orders`;\n";
 			using (Workspace workspace = new Workspace())
 			{
 				string db = Shop(workspace, 20);
-				workspace.Run("-localhost:" + db, "-localhost:" + db, "p_count", "/sp");
-				Assert.Equal("DROP PROCEDURE IF EXISTS `p_count`;\nCREATE DEFINER=`root`@`localhost` PROCEDURE `p_count`()\nBEGIN SELECT COUNT(*) FROM orders; END;\n",
-					workspace.Read("localhost/" + db + "_p_count.sql"));
-				workspace.Run("-localhost:" + db, "-localhost:" + db, "v_orders", "/v");
-				Assert.Equal("DROP VIEW IF EXISTS `v_orders`;\nCREATE ALGORITHM=UNDEFINED DEFINER=`root`@`localhost` SQL SECURITY DEFINER VIEW `v_orders` AS select `orders`.`name` AS `name` from `orders`;\n",
-					workspace.Read("localhost/" + db + "_v_orders.sql"));
+				// Scripts the object anew and gives its script, or null where none was written.
+				Func<string[], string> script = args =>
+				{
+					string file = Path.Combine(workspace.Folder, "localhost", db + "_" + args[0] + ".sql");
+					if (File.Exists(file)) File.Delete(file);
+					workspace.Run(new[] { "-localhost:" + db, "-localhost:" + db }.Concat(args).ToArray());
+					return File.Exists(file) ? File.ReadAllText(file) : null;
+				};
+				Assert.Null(script(new[] { "v_orders", "/t" }));
+				Assert.Equal(procedure, script(new[] { "p_count", "/sp" }));
+				Assert.Equal(procedure, script(new[] { "p_count" }));
+				Assert.Equal(view, script(new[] { "v_orders", "/v" }));
+				Assert.Equal(view, script(new[] { "v_orders" }));
 			}
 		}
 
