@@ -92,8 +92,8 @@ namespace SqlDiff
 			");
 
       // A hidden side gets no style rule, so its heading span below shows unmarked.
-      if (DisplayMode != 1) sb.Append(".d {COLOR:black; BACKGROUND-COLOR:#FF8080}");
-      if (DisplayMode != 2) sb.Append(".i {COLOR:black; BACKGROUND-COLOR:#80FF80}");
+      if (DisplayMode != 2) sb.Append(".d {COLOR:black; BACKGROUND-COLOR:#FF8080}");
+      if (DisplayMode != 1) sb.Append(".i {COLOR:black; BACKGROUND-COLOR:#80FF80}");
 
       sb.Append(@"
 					</style>

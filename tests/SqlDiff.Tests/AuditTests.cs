@@ -8,6 +8,7 @@ namespace SqlDiff.Tests
 	public class AuditTests
 	{
 		private const string Deleted = "class=\"d\">only_a<", Inserted = "class=\"i\">only_b<", Unchanged = "'width:100%'>same<";
+		private const string DeletedStyle = ".d {COLOR:black; BACKGROUND-COLOR:#FF8080}", InsertedStyle = ".i {COLOR:black; BACKGROUND-COLOR:#80FF80}";
 
 		private static string[] Shops(Workspace workspace)
 		{
@@ -59,12 +60,16 @@ namespace SqlDiff.Tests
 				Assert.Contains(Deleted, report);
 				Assert.DoesNotContain(Inserted, report);
 				Assert.DoesNotContain(Unchanged, report);
+				Assert.Contains(DeletedStyle, report);
+				Assert.DoesNotContain(InsertedStyle, report);
 
 				workspace.Run("-o:i", shops[0], shops[1], "/t");
 				report = workspace.Read("objectList_difference.html");
 				Assert.DoesNotContain(Deleted, report);
 				Assert.Contains(Inserted, report);
 				Assert.DoesNotContain(Unchanged, report);
+				Assert.Contains(InsertedStyle, report);
+				Assert.DoesNotContain(DeletedStyle, report);
 
 				workspace.Run("-o:a", shops[0], shops[1], "/t");
 				report = workspace.Read("objectList_difference.html");
