@@ -228,7 +228,7 @@ namespace SqlDiff
               {
                 // The link target is the object name twice around _VS_, such as
                 // Orders_VS_Orders.html, matching the dest2 name passed in CompareObject.
-                string linklocation = bLines[pos] + "_VS_" + bLines[pos] + ".html";
+                string linklocation = aLine + "_VS_" + aLine + ".html";
                 WriteLineWithLink(pos, null, bLines[pos], linklocation, sb);
               }
               else
@@ -270,7 +270,7 @@ namespace SqlDiff
 
             if (result == 0)
             {
-              string linklocation = bLines[pos] + "_VS_" + bLines[pos] + ".html";
+              string linklocation = aLine + "_VS_" + aLine + ".html";
               WriteLineWithLink(pos, null, bLines[pos], linklocation, sb);
             }
             else
