@@ -81,8 +81,8 @@ namespace SqlDiff
 							string[] contostr = connstr.Split(new char[] { ':' });
 							// The argument must split into 2 or 3 parts. For example,
 							// "-srv1:db1:dbo.Orders" gives server srv1, database db1 and object
-							// dbo.Orders.
-							if (contostr.Length >= 2 && contostr.Length <= 3)
+							// dbo.Orders. A third such argument is refused, as both slots are filled.
+							if (contostr.Length >= 2 && contostr.Length <= 3 && SERVER[1] == string.Empty)
 							{
 								// store server and database information
 								int conindex = 0;
