@@ -112,19 +112,18 @@ namespace SqlDiff
 				b = rtf.ReadToEnd();
 				rtf.Close();
 				Diff.Item[] diffResult = Diff.DiffText(a, b,true,true,true);
-				bool flagSame = false;
+				bool flagDiffer = false;
 				// firstly, compare whether the objects is difference
 				for (int i=0;i<diffResult.Length;i++)
 				{
 					Diff.Item item = diffResult[i];
-					// Despite its name, flagSame becomes true as soon as one change is found.
 					if(item.deletedA >0 || item.insertedB > 0)
 					{
-						flagSame = true;
+						flagDiffer = true;
 						break;
 					}
 				}
-				if(!flagSame)
+				if(!flagDiffer)
 					ResultType =99;
 				else
 				{
@@ -135,17 +134,17 @@ namespace SqlDiff
 					string[] linesB = b.Split('\n');
 
 					#region HTML
-					// LineA walks the second file. The report shows its lines with the first
+					// LineB walks the second file. The report shows its lines with the first
 					// file's deleted lines placed above each change, so numbers follow the second
 					// file.
-					int LineA = 0;
+					int LineB = 0;
 					for (int n = 0; n < diffResult.Length; n++)
 					{
 						Diff.Item item = diffResult[n];
 
 						// write anything that unchanged
-						for (; LineA < item.StartB && LineA < linesB.Length; LineA++)
-							WriteLine(LineA, null, linesB[LineA], sb);
+						for (; LineB < item.StartB && LineB < linesB.Length; LineB++)
+							WriteLine(LineB, null, linesB[LineB], sb);
 
 						// write delete
 						for (int i = 0; i < item.deletedA; i++)
@@ -155,15 +154,15 @@ namespace SqlDiff
 								WriteLine(-1, "d", linesA[item.StartA + i], sb);
 
 						// write insert
-						for (; LineA < item.StartB + item.insertedB; LineA++)
-							if (linesB[LineA].Trim() == string.Empty)
-								WriteLine(LineA, "i", " ", sb);
+						for (; LineB < item.StartB + item.insertedB; LineB++)
+							if (linesB[LineB].Trim() == string.Empty)
+								WriteLine(LineB, "i", " ", sb);
 							else
-								WriteLine(LineA, "i", linesB[LineA], sb);
+								WriteLine(LineB, "i", linesB[LineB], sb);
 					}
 					// what if there were no changes
-					for (; LineA < linesB.Length; LineA++)
-						WriteLine(LineA, null, linesB[LineA], sb);
+					for (; LineB < linesB.Length; LineB++)
+						WriteLine(LineB, null, linesB[LineB], sb);
 					sb.Append("</table>");
 					#endregion
 					HtmlFoot();
