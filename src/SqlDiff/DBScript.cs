@@ -31,11 +31,11 @@ namespace SqlDiff
 		/// <summary>
 		/// constructor
 		/// </summary>
-		public DBScript(string servername, string dbname, string o, string type)
+		public DBScript(string servername, string dbname, string scriptObject, string type)
 		{
 			m_servername = servername;
 			m_dbname = dbname;
-			ScriptObject = o;
+			ScriptObject = scriptObject;
 			m_targetPath = Path.Combine(Environment.CurrentDirectory, m_servername);
 			m_type = type;
 		}

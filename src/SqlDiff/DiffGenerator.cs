@@ -19,13 +19,13 @@ namespace SqlDiff
 		public string m_ScriptObject = "";
 		public int ResultType = 0;
 		/// <summary>
-		/// so is the report base name. The report is written to so + ".html" in the current
-		/// directory.
+		/// scriptObject is the report base name. The report is written to scriptObject + ".html"
+		/// in the current directory.
 		/// </summary>
-		public DiffGenerator(string f1,string f2,string so)
+		public DiffGenerator(string f1,string f2,string scriptObject)
 		{
 			file1 = f1;file2 = f2;
-			m_ScriptObject = so;
+			m_ScriptObject = scriptObject;
 		}
 		private void WriteLine(int nr, string typ, string aText, StringBuilder sb)
 		{
@@ -104,13 +104,13 @@ namespace SqlDiff
 				else
 			{
 				// produce the contents
-				StreamReader rtf = File.OpenText(file1);
-				a = rtf .ReadToEnd();
-				rtf.Close();
+				StreamReader reader = File.OpenText(file1);
+				a = reader.ReadToEnd();
+				reader.Close();
 
-				rtf = File.OpenText(file2);
-				b = rtf.ReadToEnd();
-				rtf.Close();
+				reader = File.OpenText(file2);
+				b = reader.ReadToEnd();
+				reader.Close();
 				Diff.Item[] diffResult = Diff.DiffText(a, b,true,true,true);
 				bool flagDiffer = false;
 				// firstly, compare whether the objects is difference
