@@ -216,19 +216,19 @@ namespace SqlDiff
             }
             else if (DisplayMode == 99)
             {
-              string aLine = bLines[pos].Trim();
+              string objectName = bLines[pos].Trim();
 
               // Each unchanged line triggers a full script comparison, which writes its own report
               // file.
-              int result = CompareObject(aLine);
+              int result = CompareObject(objectName);
 
               // Zero is the sub-comparison's default ResultType, meaning both scripts exist and
               // were compared.
               if (result == 0)
               {
                 // The link target is the object name twice around _VS_, such as
-                // Orders_VS_Orders.html, matching the dest2 name passed in CompareObject.
-                string linklocation = aLine + "_VS_" + aLine + ".html";
+                // Orders_VS_Orders.html, matching the resultFile name passed in CompareObject.
+                string linklocation = objectName + "_VS_" + objectName + ".html";
                 WriteLineWithLink(pos, null, bLines[pos], linklocation, sb);
               }
               else
@@ -264,13 +264,13 @@ namespace SqlDiff
           }
           else if (DisplayMode == 99)
           {
-            string aLine = bLines[pos].Trim();
+            string objectName = bLines[pos].Trim();
 
-            int result = CompareObject(aLine);
+            int result = CompareObject(objectName);
 
             if (result == 0)
             {
-              string linklocation = aLine + "_VS_" + aLine + ".html";
+              string linklocation = objectName + "_VS_" + objectName + ".html";
               WriteLineWithLink(pos, null, bLines[pos], linklocation, sb);
             }
             else
@@ -311,8 +311,8 @@ namespace SqlDiff
       foreach (DBScript AuditDBScriptItem in AuditDBScript)
         AuditDBScriptItem.ScriptObject = objectname;
 
-      string dest2 = objectname + "_VS_" + objectname;
-      DiffGenerator df = new DiffGenerator(AuditDBScript[0].GetFilePath(), AuditDBScript[1].GetFilePath(), dest2);
+      string resultFile = objectname + "_VS_" + objectname;
+      DiffGenerator df = new DiffGenerator(AuditDBScript[0].GetFilePath(), AuditDBScript[1].GetFilePath(), resultFile);
       df.Compare();
       return df.ResultType;
     }
