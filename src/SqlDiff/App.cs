@@ -266,11 +266,7 @@ namespace SqlDiff
 			string ReturnString = "";
 			if (s.StartsWith("-"))
 			{
-				string CurString = s;
-				string[] Cstr;
-
-
-				Cstr = CurString.TrimStart(new char[1] { '-' }).Split(new char[1] { ':' });
+				string[] Cstr = s.TrimStart(new char[1] { '-' }).Split(new char[1] { ':' });
 				if (Cstr.Length == 3)
 				{
 					// server is exist

@@ -178,7 +178,6 @@ namespace SqlDiff
 		public string GetServer(string file)
 		{
 			string path = Path.GetDirectoryName(file);
-			string filename = Path.GetFileNameWithoutExtension(file);
 			// The server is the last folder of the path, since files sit in a server-named folder.
 			// For example, /work/srv1/db1_x.sql gives srv1.
 			string server = path.Substring(path.LastIndexOf(Path.DirectorySeparatorChar) + 1);

@@ -297,8 +297,6 @@ namespace SqlDiff
     {
       string dir = Path.GetDirectoryName(file);
 
-      string filename = Path.GetFileNameWithoutExtension(file);
-
       // The server is the last folder in the path; for /out/SRV1/x.sql it is SRV1.
       string server = dir.Substring(dir.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
