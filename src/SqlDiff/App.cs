@@ -78,23 +78,23 @@ namespace SqlDiff
 						else
 						{
 							string connstr = curInput.TrimStart(new char[]{'-'});
-							string[] contostr = connstr.Split(new char[] { ':' });
+							string[] connParts = connstr.Split(new char[] { ':' });
 							// The argument must split into 2 or 3 parts. For example,
 							// "-srv1:db1:dbo.Orders" gives server srv1, database db1 and object
 							// dbo.Orders. A third such argument is refused, as both slots are filled.
-							if (contostr.Length >= 2 && contostr.Length <= 3 && SERVER[1] == string.Empty)
+							if (connParts.Length >= 2 && connParts.Length <= 3 && SERVER[1] == string.Empty)
 							{
 								// store server and database information
 								int conindex = 0;
 								// Picks the first empty slot, so the first connection argument
 								// fills slot 0 and the second fills slot 1.
 								for (;SERVER[conindex]!=string.Empty && conindex < 2;conindex++);
-								SERVER[conindex] = contostr[0].Trim(new char[] { '"' });
-								DATABASE[conindex] = contostr[1].Trim(new char[] { '"' });
+								SERVER[conindex] = connParts[0].Trim(new char[] { '"' });
+								DATABASE[conindex] = connParts[1].Trim(new char[] { '"' });
                         
-								if (contostr.Length == 3)
+								if (connParts.Length == 3)
 								{
-									ScriptName[conindex] = contostr[2].Trim(new char[] { '"' });
+									ScriptName[conindex] = connParts[2].Trim(new char[] { '"' });
 								}
 							}
 							else
@@ -266,12 +266,12 @@ namespace SqlDiff
 			string ReturnString = "";
 			if (s.StartsWith("-"))
 			{
-				string[] Cstr = s.TrimStart(new char[1] { '-' }).Split(new char[1] { ':' });
-				if (Cstr.Length == 3)
+				string[] connParts = s.TrimStart(new char[1] { '-' }).Split(new char[1] { ':' });
+				if (connParts.Length == 3)
 				{
 					// server is exist
-					string SERVER = Cstr[0].Trim(new char[1] { '\"' });
-					string CATALOG = Cstr[1].Trim(new char[1] { '\"' });
+					string SERVER = connParts[0].Trim(new char[1] { '\"' });
+					string CATALOG = connParts[1].Trim(new char[1] { '\"' });
 
 					ReturnString = string.Format("Data Source={0};Initial Catalog={1};Integrated Security=SSPI",
 						SERVER, CATALOG);
