@@ -17,8 +17,8 @@ namespace SqlDiff
 				// 1: database
 				string[] SERVER = new string[2] { "", "" };
 				string[] DATABASE = new string[2] { "", "" };
-				// 0: sqlScript name
-				// 1: objScriptname
+				// 0: first database's object name
+				// 1: second database's object name
 				string[] ScriptName = new string[2] { "", "" };
                 
 				string resultFile = "";

@@ -53,8 +53,8 @@ namespace SqlDiff
 		}
 		#region Private methods
 		/// <summary>
-		/// Uses Windows authentication, so login and password are empty. On failure the field is
-		/// reset to null so ScriptIt's finally block does not disconnect it.
+		/// Uses a trusted login as the OS user, so login and password are empty. On failure the
+		/// field is reset to null so ScriptIt's finally block does not disconnect it.
 		/// </summary>
 		private void Connect()
 		{
